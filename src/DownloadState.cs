@@ -1,0 +1,8 @@
+public enum DownloadState
+{
+    None,
+    Downloading,
+    DownloadFinish,
+    DownloadDecompress,
+    StartUpdater,
+}

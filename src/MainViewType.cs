@@ -1,0 +1,10 @@
+public enum MainViewType
+{
+    None,
+    PauseDownload,
+    StartDownload,
+    WaitInstall,
+    Installing,
+    Patch,
+    PatchFinish,
+}

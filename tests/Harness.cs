@@ -1,0 +1,219 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Xunit;
+
+// The launcher quits by killing its own process, so every test that runs the scene runs it as a
+// child process, from a copy of the build, against the stub server on a free loopback port.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+static class Repo
+{
+    public static readonly string Root = FindRoot(AppDomain.CurrentDomain.BaseDirectory);
+
+    static string FindRoot(string dir)
+    {
+        return File.Exists(Path.Combine(dir, "Launcher.slnx")) ? dir : FindRoot(Path.GetDirectoryName(dir.TrimEnd('/')));
+    }
+
+    public static string NewFolder()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "launcher-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    public static void Copy(string from, string to)
+    {
+        Directory.CreateDirectory(to);
+        foreach (string file in Directory.GetFiles(from))
+        {
+            File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
+        }
+        foreach (string dir in Directory.GetDirectories(from))
+        {
+            Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
+        }
+    }
+}
+
+class Child : IDisposable
+{
+    readonly Process process;
+    readonly List<string> lines = new List<string>();
+
+    public Child(string file, string args, string dir)
+    {
+        process = new Process();
+        process.StartInfo = new ProcessStartInfo(file, args)
+        {
+            UseShellExecute = false,
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            WorkingDirectory = dir,
+        };
+        DataReceivedEventHandler keep = (sender, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
+        process.OutputDataReceived += keep;
+        process.ErrorDataReceived += keep;
+        process.Start();
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+    }
+
+    public string Output
+    {
+        get { lock (lines) return string.Join("\n", lines); }
+    }
+
+    public Match WaitFor(string pattern, int seconds = 30)
+    {
+        Stopwatch watch = Stopwatch.StartNew();
+        while (watch.Elapsed.TotalSeconds < seconds)
+        {
+            Match match = Regex.Match(Output, pattern);
+            if (match.Success)
+            {
+                return match;
+            }
+            Thread.Sleep(100);
+        }
+        throw new TimeoutException("No '" + pattern + "' in:\n" + Output);
+    }
+
+    public void Send(string command)
+    {
+        process.StandardInput.WriteLine(command);
+        process.StandardInput.Flush();
+    }
+
+    public bool Exited(int seconds = 15)
+    {
+        return process.WaitForExit(seconds * 1000);
+    }
+
+    public void Dispose()
+    {
+        if (!process.HasExited)
+        {
+            process.Kill();
+            process.WaitForExit();
+        }
+    }
+}
+
+class StubServer : Child
+{
+    static readonly Lazy<string> template = new Lazy<string>(() =>
+    {
+        string dir = Repo.NewFolder();
+        Process.Start("python3", "\"" + Path.Combine(Repo.Root, "stubs/Server/makesite.py") + "\" \"" + dir + "\" \"" + Path.Combine(Repo.Root, "build/game/lanvevia.exe") + "\"").WaitForExit();
+        return dir;
+    });
+
+    public readonly string Site;
+    public readonly int Port;
+
+    StubServer(string site, int rate)
+        : base("python3", "\"" + Path.Combine(Repo.Root, "stubs/Server/server.py") + "\" --root \"" + site + "\" --rate " + rate, site)
+    {
+        Site = site;
+        Port = int.Parse(WaitFor(@"listening on 127\.0\.0\.1:(\d+)").Groups[1].Value);
+    }
+
+    /// <summary>
+    /// A fresh copy of the sample site, served at the given rate.
+    /// </summary>
+    public static StubServer Start(int rate = 2000000)
+    {
+        string site = Repo.NewFolder();
+        Repo.Copy(template.Value, site);
+        return new StubServer(site, rate);
+    }
+
+    public string Url
+    {
+        get { return "http://127.0.0.1:" + Port + "/"; }
+    }
+
+    public string ApiLog
+    {
+        get { string log = Path.Combine(Site, "api.log"); return File.Exists(log) ? File.ReadAllText(log) : string.Empty; }
+    }
+}
+
+class LauncherRun : Child
+{
+    public readonly string Dir;
+
+    public LauncherRun(string dir)
+        : base("mono", "Launcher.exe", dir)
+    {
+        Dir = dir;
+    }
+
+    /// <summary>
+    /// A copy of the build in a folder of its own, its config.json pointing at the server (none
+    /// when server is null).
+    /// </summary>
+    public static string Install(StubServer server)
+    {
+        string dir = Repo.NewFolder();
+        string build = Path.Combine(Repo.Root, "build");
+        foreach (string file in Directory.GetFiles(build))
+        {
+            File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+        }
+        Repo.Copy(Path.Combine(build, "Launcher_Data"), Path.Combine(dir, "Launcher_Data"));
+        string config = Path.Combine(dir, "Launcher_Data/StreamingAssets/config.json");
+        if (server == null)
+        {
+            File.Delete(config);
+        }
+        else
+        {
+            File.WriteAllText(config, File.ReadAllText(config).Replace("http://127.0.0.1:8080/", server.Url));
+        }
+        return dir;
+    }
+
+    /// <summary>
+    /// What `screen` shows now: one line an active object.
+    /// </summary>
+    public string Screen()
+    {
+        int shown = Regex.Matches(Output, "--- end ---").Count;
+        Send("screen");
+        Stopwatch watch = Stopwatch.StartNew();
+        while (Regex.Matches(Output, "--- end ---").Count <= shown && watch.Elapsed.TotalSeconds < 10)
+        {
+            Thread.Sleep(50);
+        }
+        string output = Output;
+        int start = output.LastIndexOf("--- screen ---");
+        return output.Substring(start, output.LastIndexOf("--- end ---") - start);
+    }
+
+    /// <summary>
+    /// Polls the screen until the pattern shows.
+    /// </summary>
+    public string WaitForScreen(string pattern, int seconds = 30)
+    {
+        Stopwatch watch = Stopwatch.StartNew();
+        string screen = Screen();
+        while (!Regex.IsMatch(screen, pattern, RegexOptions.Multiline))
+        {
+            if (watch.Elapsed.TotalSeconds > seconds)
+            {
+                throw new TimeoutException("No '" + pattern + "' on screen:\n" + screen + "\nOutput:\n" + Output);
+            }
+            Thread.Sleep(200);
+            screen = Screen();
+        }
+        return screen;
+    }
+}
