@@ -522,6 +522,7 @@ public class MainView : MonoBehaviour
                     loadingPanel.SetActive(true);
                     pauseBtn.gameObject.SetActive(false);
                     startBtn.gameObject.SetActive(true);
+                    curDownloadSizeRateText.gameObject.SetActive(true);
                     string str = Util.GetFileLengthTipString(curFileSize) + "/" + Util.GetFileLengthTipString(totalFileSize);
                     curDownloadSizeRateText.color = Color.white;
                     curDownloadSizeRateText.text = str;
@@ -537,6 +538,7 @@ public class MainView : MonoBehaviour
                     installBtn.gameObject.SetActive(false);
                     pauseBtn.gameObject.SetActive(true);
                     startBtn.gameObject.SetActive(false);
+                    curDownloadSizeRateText.gameObject.SetActive(true);
                     downloadSlider.gameObject.SetActive(true);
                     installText.SetActive(false);
                     installPreText.gameObject.SetActive(false);

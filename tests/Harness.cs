@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
@@ -118,8 +120,8 @@ class StubServer : Child
     public readonly string Site;
     public readonly int Port;
 
-    StubServer(string site, int rate)
-        : base("python3", "\"" + Path.Combine(Repo.Root, "stubs/Server/server.py") + "\" --root \"" + site + "\" --rate " + rate, site)
+    StubServer(string site, int rate, int port)
+        : base("python3", "\"" + Path.Combine(Repo.Root, "stubs/Server/server.py") + "\" --root \"" + site + "\" --rate " + rate + " --port " + port, site)
     {
         Site = site;
         Port = int.Parse(WaitFor(@"listening on 127\.0\.0\.1:(\d+)").Groups[1].Value);
@@ -128,11 +130,38 @@ class StubServer : Child
     /// <summary>
     /// A fresh copy of the sample site, served at the given rate.
     /// </summary>
-    public static StubServer Start(int rate = 2000000)
+    public static StubServer Start(int rate = 4000000, int port = 0, Action<string> change = null)
     {
         string site = Repo.NewFolder();
         Repo.Copy(template.Value, site);
-        return new StubServer(site, rate);
+        if (change != null)
+        {
+            change(site);
+        }
+        return new StubServer(site, rate, port);
+    }
+
+    public static int FreePort()
+    {
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    public string ClientZip
+    {
+        get { return Path.Combine(Site, "download/Lanvevia.zip"); }
+    }
+
+    /// <summary>
+    /// Where the launcher in dir keeps the client zip it downloads: named after its md5.
+    /// </summary>
+    public string DownloadedZip(string dir)
+    {
+        Directory.CreateDirectory(Path.Combine(dir, "download"));
+        return Path.Combine(dir, "download", File.ReadAllText(Path.Combine(Site, "download/hash.txt")).Split(',')[0] + ".zip");
     }
 
     public string Url
@@ -156,11 +185,14 @@ class LauncherRun : Child
         Dir = dir;
     }
 
+    // A closed loopback port: the download server does not answer.
+    public const string NoServer = "http://127.0.0.1:1/";
+
     /// <summary>
     /// A copy of the build in a folder of its own, its config.json pointing at the server (none
-    /// when server is null).
+    /// when url is null).
     /// </summary>
-    public static string Install(StubServer server)
+    public static string Install(string url)
     {
         string dir = Repo.NewFolder();
         string build = Path.Combine(Repo.Root, "build");
@@ -170,13 +202,13 @@ class LauncherRun : Child
         }
         Repo.Copy(Path.Combine(build, "Launcher_Data"), Path.Combine(dir, "Launcher_Data"));
         string config = Path.Combine(dir, "Launcher_Data/StreamingAssets/config.json");
-        if (server == null)
+        if (url == null)
         {
             File.Delete(config);
         }
         else
         {
-            File.WriteAllText(config, File.ReadAllText(config).Replace("http://127.0.0.1:8080/", server.Url));
+            File.WriteAllText(config, File.ReadAllText(config).Replace("http://127.0.0.1:8080/", url));
         }
         return dir;
     }
