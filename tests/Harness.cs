@@ -113,7 +113,12 @@ class StubServer : Child
     static readonly Lazy<string> template = new Lazy<string>(() =>
     {
         string dir = Repo.NewFolder();
-        Process.Start("python3", "\"" + Path.Combine(Repo.Root, "stubs/Server/makesite.py") + "\" \"" + dir + "\" \"" + Path.Combine(Repo.Root, "build/game/lanvevia.exe") + "\"").WaitForExit();
+        Process make = Process.Start("python3", "\"" + Path.Combine(Repo.Root, "stubs/Server/makesite.py") + "\" \"" + dir + "\" \"" + Path.Combine(Repo.Root, "build/game/lanvevia.exe") + "\"");
+        make.WaitForExit();
+        if (make.ExitCode != 0)
+        {
+            throw new InvalidOperationException("makesite.py failed");
+        }
         return dir;
     });
 
