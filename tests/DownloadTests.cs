@@ -125,4 +125,20 @@ public class DownloadTests
             launcher.WaitFor(@"(?m)^Begin Download$[\s\S]*^Begin Download$");
         }
     }
+
+    [Fact]
+    public void UnwritableFolderShowsDownloadRightErr()
+    {
+        using (StubServer server = StubServer.Start())
+        {
+            string dir = LauncherRun.Install(server.Url);
+            // Root may write anywhere: a folder where the launcher's test file goes refuses the write.
+            Directory.CreateDirectory(Path.Combine(dir, "write.test"));
+            using (LauncherRun launcher = new LauncherRun(dir))
+            {
+                launcher.WaitForScreen("^contentTxt text=\"No permission to write");
+                Assert.DoesNotContain("Begin Download", launcher.Output);
+            }
+        }
+    }
 }
