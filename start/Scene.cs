@@ -11,12 +11,12 @@ public static class Scene
     static readonly Color pressColor = new Color(0.5f, 0.8f, 0.1f, 1);
     static readonly Color disableColor = new Color(0.5f, 0.5f, 0.5f, 1);
 
-    public static int Main(string[] args)
+    static void Main()
     {
         Build();
         Player.Run();
+        // As Unity's player does on quit: threads the scripts left running end with the process.
         Environment.Exit(0);
-        return 0;
     }
 
     static GameObject Make(string name, Transform parent, bool active = true)
@@ -71,7 +71,7 @@ public static class Scene
         return button;
     }
 
-    static LanguageItem MakeLanguageItem(LanguageMgr.LanguageType type, Transform parent)
+    static void MakeLanguageItem(LanguageMgr.LanguageType type, Transform parent)
     {
         string name = type.ToString();
         GameObject go = Make(name, parent);
@@ -84,10 +84,9 @@ public static class Scene
         item.languageTxt = languageTxt;
         item.lType = type;
         item.textColor = new[] { normalColor, hoverColor };
-        return item;
     }
 
-    public static void Build()
+    static void Build()
     {
         GameObject canvas = Make("Canvas", null);
         Transform root = canvas.transform;

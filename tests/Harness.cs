@@ -22,9 +22,21 @@ static class Repo
         return File.Exists(Path.Combine(dir, "Launcher.slnx")) ? dir : FindRoot(Path.GetDirectoryName(dir.TrimEnd('/')));
     }
 
+    // The folders of the last run are removed as this one starts.
+    static readonly string scratch = Fresh(Path.Combine(Path.GetTempPath(), "launcher-tests"));
+
+    static string Fresh(string dir)
+    {
+        if (Directory.Exists(dir))
+        {
+            Directory.Delete(dir, true);
+        }
+        return dir;
+    }
+
     public static string NewFolder()
     {
-        string dir = Path.Combine(Path.GetTempPath(), "launcher-tests", Guid.NewGuid().ToString("N"));
+        string dir = Path.Combine(scratch, Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         return dir;
     }
