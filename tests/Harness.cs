@@ -40,19 +40,6 @@ static class Repo
         Directory.CreateDirectory(dir);
         return dir;
     }
-
-    public static void Copy(string from, string to)
-    {
-        Directory.CreateDirectory(to);
-        foreach (string file in Directory.GetFiles(from))
-        {
-            File.Copy(file, Path.Combine(to, Path.GetFileName(file)), true);
-        }
-        foreach (string dir in Directory.GetDirectories(from))
-        {
-            Copy(dir, Path.Combine(to, Path.GetFileName(dir)));
-        }
-    }
 }
 
 class Child : IDisposable
@@ -150,7 +137,7 @@ class StubServer : Child
     public static StubServer Start(int rate = 4000000, int port = 0, Action<string> change = null)
     {
         string site = Repo.NewFolder();
-        Repo.Copy(template.Value, site);
+        Util.CopyDirectory(template.Value, site);
         if (change != null)
         {
             change(site);
@@ -217,7 +204,7 @@ class LauncherRun : Child
         {
             File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
         }
-        Repo.Copy(Path.Combine(build, "Launcher_Data"), Path.Combine(dir, "Launcher_Data"));
+        Util.CopyDirectory(Path.Combine(build, "Launcher_Data"), Path.Combine(dir, "Launcher_Data"));
         string config = Path.Combine(dir, "Launcher_Data/StreamingAssets/config.json");
         if (url == null)
         {
