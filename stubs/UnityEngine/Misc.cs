@@ -13,8 +13,6 @@ namespace UnityEngine
     {
         public static void Log(object message) => PlayerConsole.WriteLine(Convert.ToString(message));
 
-        public static void LogWarning(object message) => PlayerConsole.WriteLine("Warning: " + message);
-
         public static void LogError(object message) => PlayerConsole.WriteLine("Error: " + message);
     }
 

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Text;
 using System.Threading;
 
 namespace UnityEngine
@@ -41,8 +40,6 @@ namespace UnityEngine.Networking
     public abstract class DownloadHandler
     {
         public byte[] data { get; protected set; }
-
-        public string text => data == null ? null : Encoding.UTF8.GetString(data);
 
         internal abstract void Receive(byte[] body);
     }
