@@ -46,6 +46,7 @@ class Child : IDisposable
 {
     readonly Process process;
     readonly List<string> lines = new List<string>();
+    readonly ManualResetEvent closed = new ManualResetEvent(false);
 
     public Child(string file, string args, string dir)
     {
@@ -61,6 +62,7 @@ class Child : IDisposable
         DataReceivedEventHandler keep = (sender, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
         process.OutputDataReceived += keep;
         process.ErrorDataReceived += keep;
+        process.OutputDataReceived += (sender, e) => { if (e.Data == null) closed.Set(); };
         process.Start();
         process.BeginOutputReadLine();
         process.BeginErrorReadLine();
@@ -95,6 +97,14 @@ class Child : IDisposable
     public bool Exited(int seconds = 15)
     {
         return process.WaitForExit(seconds * 1000);
+    }
+
+    /// <summary>
+    /// Whether every process that holds the output, this one and those it started, has ended.
+    /// </summary>
+    public bool Closed(int seconds = 15)
+    {
+        return closed.WaitOne(seconds * 1000);
     }
 
     public void Dispose()
@@ -183,8 +193,9 @@ class LauncherRun : Child
 {
     public readonly string Dir;
 
+    // Started as users start it: ./Launcher, the stand-in player that hosts Mono.
     public LauncherRun(string dir)
-        : base("mono", "Launcher.exe", dir)
+        : base(Path.Combine(dir, "Launcher"), "", dir)
     {
         Dir = dir;
     }

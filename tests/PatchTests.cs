@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 
@@ -45,6 +46,25 @@ public class PatchTests
             Assert.True(launcher.Exited());
             Assert.DoesNotContain("Begin Download", launcher.Output);
             Assert.DoesNotContain("1.0_1.1.zip", server.Output);
+        }
+    }
+
+    [Fact]
+    public void PatchRunThatStopsHalfWayRestartsTheLauncher()
+    {
+        using (StubServer server = StubServer.Start(change: site => File.WriteAllText(Path.Combine(site, "patch/versions.txt"), "1.0\n1.1\n1.2")))
+        {
+            string dir = Installed(server, "1.0");
+            using (LauncherRun launcher = new LauncherRun(dir))
+            {
+                // 1.0 -> 1.1 is applied, 1.1_1.2.zip is missing: the launcher quits and a new one starts on the same input and output.
+                launcher.WaitFor("StartUpdate[\\s\\S]*OnApplicationQuit[\\s\\S]*StartUpdate", 60);
+                launcher.WaitForScreen("^contentTxt text=\"Installation failed");
+                Assert.Equal(2, Regex.Matches(server.Output, "GET /patch/versions.txt 200").Count);
+                Assert.Equal("1.1", File.ReadAllText(Path.Combine(dir, "version")).Trim());
+                launcher.Send("quit");
+                Assert.True(launcher.Closed());
+            }
         }
     }
 
