@@ -126,7 +126,7 @@ public class ButtonEff : MonoBehaviour, IPointerExitHandler, IPointerDownHandler
 		}
 
 		if (buttonColors.Length > 0) {
-			buttonImg.color = buttonColors[(int)state.Horver];
+			buttonImg.color = buttonColors[(int)state.Press];
 		}
 
 		if (normalGO != null) {

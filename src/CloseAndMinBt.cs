@@ -52,7 +52,7 @@ public class CloseAndMinBt : MonoBehaviour,IPointerExitHandler, IPointerDownHand
         if (disabled)
         {
             buttonBgImg.sprite = disableSp;
-            buttonBgImg.color = new Color(255, 255, 255, 204);
+            buttonBgImg.color = new Color(1, 1, 1, 0.8f);
         }
         else
         {
@@ -70,7 +70,7 @@ public class CloseAndMinBt : MonoBehaviour,IPointerExitHandler, IPointerDownHand
         if (disabled)
         {
             buttonBgImg.sprite = disableSp;
-            buttonBgImg.color = new Color(255, 255, 255, 204);
+            buttonBgImg.color = new Color(1, 1, 1, 0.8f);
         }
         else
         {

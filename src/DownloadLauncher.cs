@@ -408,14 +408,16 @@ public class DownloadLauncher : MonoBehaviour
         }
         else if(ex.ToString().Contains("WebException"))
         {
-            mainView.ShowTipView("BadNet", () =>
+            UnityThreadHelper.Dispatcher.Dispatch(() =>
             {
-                Application.Quit();
-            }, () =>
-            {
-                OnContinueEvent();
-            }, "Exit", "Retry");
-
+                mainView.ShowTipView("BadNet", () =>
+                {
+                    Application.Quit();
+                }, () =>
+                {
+                    OnContinueEvent();
+                }, "Exit", "Retry");
+            });
         }
         else
         {
@@ -505,7 +507,8 @@ public class DownloadLauncher : MonoBehaviour
 
     void DecompressDownloadZip()
     {
-        ZIPCompressor.OnException += OnException;
+        bool decompressFailed = false;
+        ZIPCompressor.OnException += (e) => { decompressFailed = true; OnException(e); };
         if (!Directory.Exists(decompressPath))
         {
             Directory.CreateDirectory(decompressPath);
@@ -517,6 +520,7 @@ public class DownloadLauncher : MonoBehaviour
         }
         catch (Exception ex)
         {
+            decompressFailed = true;
             if (Directory.Exists(downloadPath))
             {
                 Directory.Delete(downloadPath, true);
@@ -531,7 +535,7 @@ public class DownloadLauncher : MonoBehaviour
         }
         finally
         {
-            if (!userPause)
+            if (!userPause && !decompressFailed)
             {
                 UnityEngine.Debug.Log("copy start >>>>>>>>");
                 Util.CopyDirectory(decompressPath, appPath);
@@ -689,6 +693,7 @@ public class DownloadLauncher : MonoBehaviour
 
     void OnDownloadProgress(long currentFileSize, long totalFileSize, int percentageCompleted)
     {
+        this.currentFileSize = currentFileSize;
         if (lastTime.AddSeconds(1) <= System.DateTime.UtcNow)
         {
             downloadSpeed = (int)((currentFileSize - lastSize) / (System.DateTime.UtcNow - lastTime).TotalSeconds);
@@ -765,15 +770,23 @@ public class DownloadLauncher : MonoBehaviour
         }
         if (result == true)         //检查远端文件版本完整性
         {
-            WebRequest req = Util.GetRequest(uri);
-            ((HttpWebRequest)req).AddRange((int)(len - 10));
-            response = req.GetResponse();
-            var statecode = ((HttpWebResponse)response).StatusCode;
-            response.Close();
-
-            if ((int)statecode != 206)
+            try
             {
-                Directory.Delete(downloadPath);
+                WebRequest req = Util.GetRequest(uri);
+                ((HttpWebRequest)req).AddRange(len - 10);
+                response = req.GetResponse();
+                var statecode = ((HttpWebResponse)response).StatusCode;
+                response.Close();
+
+                if ((int)statecode != 206 && Directory.Exists(downloadPath))
+                {
+                    Directory.Delete(downloadPath, true);
+                }
+            }
+            catch (Exception ex)
+            {
+                OnException(ex);
+                result = false;
             }
         }
         return result;

@@ -269,7 +269,8 @@ public class LauncherCustom : MonoBehaviour
         Debug.Log("OnApplicationQuit LaunchCustom");
         quitEvent.Set();
 
-        updateCheckingThread.Abort();
+        if (updateCheckingThread != null)
+            updateCheckingThread.Abort();
         if (restart_when_closing)
         {
             Restart_Routine();
@@ -337,7 +338,7 @@ public class LauncherCustom : MonoBehaviour
                 return;
             }
 
-            NetworkController.NetData netData;
+            NetworkController.NetData netData = null;
 
             if (main.StartsWith("Error!"))
             {
@@ -373,7 +374,7 @@ public class LauncherCustom : MonoBehaviour
             }
             else
             {
-                netData = new NetworkController.NetData("error", "600", "FatalError:" + main + detail + e.Message.ToString());
+                netData = netData ?? new NetworkController.NetData("error", "600", "FatalError:" + main + detail + e.Message.ToString());
                 mainView.ShowTipView("InstallFail", delegate { Application.Quit(); }, delegate { Application.Quit(); }, "Confirm", "Exit");
             }
 
@@ -441,6 +442,7 @@ public class LauncherCustom : MonoBehaviour
 
     private void OnDownloadCompleted()
     {
+        lastSize = 0;
         UnityThreadHelper.Dispatcher.Dispatch(() =>
         {
             bar.SetDirectly(0);
@@ -449,6 +451,7 @@ public class LauncherCustom : MonoBehaviour
 
     private void CheckForUpdates()
     {
+        string appPath = SettingsManager.APP_PATH;    // set on the main thread by OverrideSettings
         //覆盖路径
         if (!InstallInLocalPath)
         {
@@ -468,7 +471,7 @@ public class LauncherCustom : MonoBehaviour
 
         if (!InstallInLocalPath)
         {
-            SettingsManager.APP_PATH = Directory.GetParent(Application.dataPath).FullName;
+            SettingsManager.APP_PATH = appPath;
             SettingsManager.RegeneratePaths();
         }
     }

@@ -31,6 +31,7 @@ public class LanguageMgr : MonoBehaviour
         else if (manager != this)
         {
             Destroy(gameObject);
+            return;
         }
         if (inited == false)
         {
@@ -65,7 +66,7 @@ public class LanguageMgr : MonoBehaviour
         Util.tinyMsgHub.Publish<ChangeLanguageMsg>(new ChangeLanguageMsg(curType));
     }
 
-    void OnDestory()
+    void OnDestroy()
     {
         inited = false;
     }

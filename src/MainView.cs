@@ -197,7 +197,7 @@ public class MainView : MonoBehaviour
             installTipText.gameObject.SetActive(true);
             installTipText.text = LanguageMgr.manager.GetTextByKey("InstallTip");
             curState = DownloadState.DownloadDecompress;
-            closeBtn.GetComponent<Image>().color = new Color(255, 255, 255, 102);
+            closeBtn.GetComponent<Image>().color = new Color(1, 1, 1, 0.4f);
             loadingPanel.SetActive(true);
             installBtn.gameObject.SetActive(false);
             Util.tinyMsgHub.Publish(new UserInstallMessage());

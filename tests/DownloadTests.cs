@@ -90,6 +90,43 @@ public class DownloadTests
     }
 
     [Fact]
+    public void FailedUnpackShowsRestartAndStartsNothing()
+    {
+        using (StubServer server = StubServer.Start(change: site =>
+        {
+            string zip = Path.Combine(site, "download/Lanvevia.zip");
+            File.WriteAllText(zip, "not a zip");
+            File.WriteAllText(Path.Combine(site, "download/hash.txt"), Util.Md5SumOfFile(zip) + ",Lanvevia.zip,1.0");
+        }))
+        using (LauncherRun launcher = new LauncherRun(LauncherRun.Install(server.Url)))
+        {
+            launcher.WaitForScreen("^installBtn ");
+            launcher.Send("click installBtn");
+            launcher.WaitForScreen("^contentTxt text=\"Something went wrong");
+            server.WaitFor("POST /api/launcher/initialize 200");
+            Assert.DoesNotContain("copy start", launcher.Output);
+            Assert.DoesNotContain("StartUpdate", launcher.Output);
+            Assert.DoesNotContain("\"success\"", server.ApiLog.Split('\n').Single(line => line.StartsWith("/api/launcher/initialize")));
+        }
+    }
+
+    [Fact]
+    public void ServerThatIgnoresRangeStillDownloads()
+    {
+        int port = StubServer.FreePort();
+        using (StubServer server = StubServer.Start())
+        using (Child plain = new Child("python3", "-u -m http.server --bind 127.0.0.1 " + port, server.Site))
+        {
+            // Python's own file server answers a Range request with the whole file.
+            plain.WaitFor("Serving HTTP");
+            using (LauncherRun launcher = new LauncherRun(LauncherRun.Install("http://127.0.0.1:" + port + "/")))
+            {
+                launcher.WaitForScreen("^installBtn ");
+            }
+        }
+    }
+
+    [Fact]
     public void UnreachableServerShowsBadNetAndRetryGoesOn()
     {
         int port = StubServer.FreePort();

@@ -86,7 +86,7 @@ public class PatchTests
         {
             launcher.WaitForScreen("^contentTxt text=\"Installation failed");
             server.WaitFor("POST /api/launcher/patchDownload 200[\\s\\S]*POST /api/launcher/patchDownload 200");
-            Assert.Matches("/api/launcher/patchDownload .*\"result\":\"error\".*FatalError", server.ApiLog);
+            Assert.Matches("/api/launcher/patchDownload .*\"result\":\"error\".*Download failed", server.ApiLog);
         }
     }
 }

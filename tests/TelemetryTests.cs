@@ -81,7 +81,7 @@ public class TelemetryTests
             ConstData.httpUrl = server.Url + "api/";
             Assert.Equal("on_succ news", Get(server.Url + "data.json"));
             Assert.Equal("on_succ ", Get(server.Url + "nodata.json"));
-            Assert.Equal("neither", Get(server.Url + "other.json"));
+            Assert.Equal("on_fail 500", Get(server.Url + "other.json"));
             Assert.Equal("on_fail -1", Get(server.Url + "text.txt"));
         }
     }

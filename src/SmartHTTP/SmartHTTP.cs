@@ -129,7 +129,7 @@ namespace SmartHTTP
             // process_request calls on_fail with no null check. This wrapper lets callers pass
             // null.
             this.on_fail = (long code) => { if (on_fail != null) on_fail(code); };
-            this.on_fail_inner = (long code) => { };
+            this.on_fail_inner = on_fail_inner;
         }
 
         /// <summary>
