@@ -70,13 +70,10 @@ public class DownloadLauncher : MonoBehaviour
         {
             string jsonString =File.ReadAllText(filePath);
             LitJson.JsonData data = LitJson.JsonMapper.ToObject(jsonString);
-            string _remoteUrl0 = (string)data["remoteUrl0"];
-            string _baseUrl2 = (string)data["baseUrl2"];
             ConstData.baseUrl = (string)data["baseUrl"];
-            ConstData.remoteDownloaderUrl = _remoteUrl0;
-            ConstData.baseUrl2 = _baseUrl2;
-            string _httpUrl = (string)data["httpUrl"];
-            ConstData.httpUrl = _httpUrl;
+            ConstData.remoteDownloaderUrl = (string)data["remoteUrl0"];
+            ConstData.baseUrl2 = (string)data["baseUrl2"];
+            ConstData.httpUrl = (string)data["httpUrl"];
         }
         else
         {
@@ -778,7 +775,7 @@ public class DownloadLauncher : MonoBehaviour
                 var statecode = ((HttpWebResponse)response).StatusCode;
                 response.Close();
 
-                if ((int)statecode != 206 && Directory.Exists(downloadPath))
+                if (statecode != HttpStatusCode.PartialContent && Directory.Exists(downloadPath))
                 {
                     Directory.Delete(downloadPath, true);
                 }
@@ -850,7 +847,7 @@ public class DownloadLauncher : MonoBehaviour
             if (curState == DownloadState.Downloading && needCheck && secondCount % 5 == 0)
             {
                 diskSpace = Util.GetDiskSpace();
-                if (minDiskSpace > (ulong)diskSpace + (ulong)currentFileSize / 1000000)
+                if (minDiskSpace > diskSpace + (ulong)currentFileSize / 1000000)
                 {
                     needCheck = false;
                     mainView.OnPauseBtnClick();

@@ -305,7 +305,7 @@ public class LauncherCustom : MonoBehaviour
                 return;              
             }
 			
-            NetworkController.manager.SendDataToServerWithParamEx(ConstData.launcherDownload, new NetworkController.NetData("error", "600", (main +detail + e.Message).ToString()));
+            NetworkController.manager.SendDataToServerWithParamEx(ConstData.launcherDownload, new NetworkController.NetData("error", "600", main + detail + e.Message));
             if (detail.Contains("Local version checking error"))
             {
                 mainView.ShowTipView("VersionCheckFail", delegate {
@@ -374,7 +374,7 @@ public class LauncherCustom : MonoBehaviour
             }
             else
             {
-                netData = netData ?? new NetworkController.NetData("error", "600", "FatalError:" + main + detail + e.Message.ToString());
+                netData = netData ?? new NetworkController.NetData("error", "600", "FatalError:" + main + detail + e.Message);
                 mainView.ShowTipView("InstallFail", delegate { Application.Quit(); }, delegate { Application.Quit(); }, "Confirm", "Exit");
             }
 

@@ -78,8 +78,7 @@ public class MainView : MonoBehaviour
     {
         FreshView(MainViewType.PauseDownload);
         downloadSlider.value = sliderValue;
-        string str = Util.GetFileLengthTipString(cur) + "/" + Util.GetFileLengthTipString(total);
-        curDownloadSizeRateText.text = str;
+        curDownloadSizeRateText.text = Util.GetFileLengthTipString(cur) + "/" + Util.GetFileLengthTipString(total);
         curDownloadSizeRateText.color = Color.white;
         // Remembers the paused fraction so later updates cannot draw the bar backwards below it.
         lastPrecent = sliderValue;
@@ -146,7 +145,7 @@ public class MainView : MonoBehaviour
         // The style change waits a tenth of a second after the window lookup before it is applied.
         yield return new WaitForSeconds(0.1f);
         SetWindowLong(hwnd, GWL_STYLE, WS_POPUP);
-        bool result = SetWindowPos(hwnd, 0, winPosX, winPosY, winWidth, winHeight, SWP_SHOWWINDOW);
+        SetWindowPos(hwnd, 0, winPosX, winPosY, winWidth, winHeight, SWP_SHOWWINDOW);
     }
 
     [DllImport("User32.dll", EntryPoint = "FindWindow")]
@@ -511,8 +510,8 @@ public class MainView : MonoBehaviour
                     startBtn.gameObject.SetActive(false);
                     pauseBtn.gameObject.SetActive(false);
                     installBtn.gameObject.SetActive(false);
-                    loadingPanel.gameObject.SetActive(false);
-                    closeBtn04.gameObject.SetActive(false);
+                    loadingPanel.SetActive(false);
+                    closeBtn04.SetActive(false);
                     installTipText.gameObject.SetActive(false);
                 }
                 break;
@@ -523,9 +522,8 @@ public class MainView : MonoBehaviour
                     pauseBtn.gameObject.SetActive(false);
                     startBtn.gameObject.SetActive(true);
                     curDownloadSizeRateText.gameObject.SetActive(true);
-                    string str = Util.GetFileLengthTipString(curFileSize) + "/" + Util.GetFileLengthTipString(totalFileSize);
                     curDownloadSizeRateText.color = Color.white;
-                    curDownloadSizeRateText.text = str;
+                    curDownloadSizeRateText.text = Util.GetFileLengthTipString(curFileSize) + "/" + Util.GetFileLengthTipString(totalFileSize);
                     speedAndLeftTimeText.text = string.Empty;
                     downloadSlider.gameObject.SetActive(true);
                     installText.SetActive(false);

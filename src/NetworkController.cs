@@ -34,8 +34,7 @@ public class NetworkController : MonoBehaviour {
     
 	public void SendDataToServerWithoutParam(string urlTail)
     {
-        string postData = "null";
-        byte[] bytes = Encoding.UTF8.GetBytes(postData);
+        byte[] bytes = Encoding.UTF8.GetBytes("null");
         StartCoroutine(SmartHTTP.SmartHTTP.POST(ConstData.httpUrl+ urlTail, "", bytes, (JsonData dt) =>
         {
             

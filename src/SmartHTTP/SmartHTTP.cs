@@ -172,9 +172,7 @@ namespace SmartHTTP
 
             try
             {
-                byte[] data = this.request.downloadHandler.data;
-                string src = Encoding.UTF8.GetString(data);
-                JsonData req = JsonMapper.ToObject(src);
+                JsonData req = JsonMapper.ToObject(Encoding.UTF8.GetString(this.request.downloadHandler.data));
                 // The body must be a JSON object with an integer "code". If the key is missing or
                 // the value is not an integer, this throws and ends in on_fail(-1).
                 int code = (int)req["code"];
@@ -183,8 +181,7 @@ namespace SmartHTTP
                 {
                     if (req.Keys.Contains("data") && this.on_succ != null)
                     {
-                        JsonData datas = req["data"];
-                        this.on_succ(datas);
+                        this.on_succ(req["data"]);
                     }
                     else
                     {

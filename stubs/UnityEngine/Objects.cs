@@ -65,8 +65,6 @@ namespace UnityEngine
 
         public RectTransform transform { get; }
 
-        public GameObject gameObject => this;
-
         public bool activeSelf => active;
 
         public bool activeInHierarchy => active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
