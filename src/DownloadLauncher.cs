@@ -112,8 +112,8 @@ public class DownloadLauncher : MonoBehaviour
             return;
         } 
 
-        string tempstr = Util.GetRemoteData(ConstData.remoteDownloaderUrl + "hash.txt");
-        if (tempstr == string.Empty)
+        string hashData = Util.GetRemoteData(ConstData.remoteDownloaderUrl + "hash.txt");
+        if (hashData == string.Empty)
         {
             if(!Util.IsNetOk())
             {
@@ -140,7 +140,7 @@ public class DownloadLauncher : MonoBehaviour
             return;
         }
 
-        string[] outdata = tempstr.Split(',');
+        string[] outdata = hashData.Split(',');
         remoteMd5 = outdata[0].ToLower();
         compressFileName = outdata[0] + ".zip";
         mainView.InitVersion(outdata[2].Trim());
@@ -258,7 +258,7 @@ public class DownloadLauncher : MonoBehaviour
         {
             downloadThread = UnityThreadHelper.CreateThread((thread) =>
             {
-                bool needrepeat = false;
+                bool downloaded = false;
                 do
                 {
                     if (tryTime != 5)
@@ -275,9 +275,9 @@ public class DownloadLauncher : MonoBehaviour
                     {
                         break;
                     }
-                    needrepeat = DownloadFileFunc();
+                    downloaded = DownloadFileFunc();
                     tryTime--;
-                } while (needrepeat == false);
+                } while (downloaded == false);
             },false);
             downloadThread.Priority = System.Threading.ThreadPriority.Normal;
             downloadThread.Start();

@@ -539,12 +539,12 @@ public class LauncherCustom : MonoBehaviour
 
     void Restart_Routine()
     {
-		System.Diagnostics.Process game = new System.Diagnostics.Process();
-		game.StartInfo.FileName = Process.GetCurrentProcess().MainModule.FileName;
-		game.StartInfo.Arguments = SettingsManager.USE_RAW_LAUNCH_ARG ? SettingsManager.LAUNCH_ARG : SettingsManager.LAUNCH_COMMAND;
-		game.StartInfo.UseShellExecute = false;
-		game.StartInfo.Verb = "runas";
-		game.Start();
+		System.Diagnostics.Process launcher = new System.Diagnostics.Process();
+		launcher.StartInfo.FileName = Process.GetCurrentProcess().MainModule.FileName;
+		launcher.StartInfo.Arguments = SettingsManager.USE_RAW_LAUNCH_ARG ? SettingsManager.LAUNCH_ARG : SettingsManager.LAUNCH_COMMAND;
+		launcher.StartInfo.UseShellExecute = false;
+		launcher.StartInfo.Verb = "runas";
+		launcher.Start();
 	}
 
 

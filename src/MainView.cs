@@ -54,17 +54,17 @@ public class MainView : MonoBehaviour
         speedAndLeftTimeText.text = "--:--:--";
         // Falls back to index 0 when the stored language matches no flag. The last match wins if
         // flags repeat.
-        int m = 0;
+        int curIndex = 0;
         for (int i = 0; i < Util.flags.Length; i++)
         {
             if (Util.GetCurLanguage() == Util.flags[i])
             {
-                m = i;
+                curIndex = i;
             }
         }
         // Broadcasts the startup language through the hub so this view and every other subscriber
         // apply it the same way as a user switch.
-        Util.tinyMsgHub.Publish(new ChangeLanguageMsg((LanguageMgr.LanguageType)m));
+        Util.tinyMsgHub.Publish(new ChangeLanguageMsg((LanguageMgr.LanguageType)curIndex));
 	}
 
     void Start()
@@ -136,9 +136,9 @@ public class MainView : MonoBehaviour
     {
         winWidth = 960;
         winHeight = 540;
-        int i = Screen.resolutions.Length;
-        int resWidth = Screen.resolutions[i - 1].width;
-        int resHeight = Screen.resolutions[i - 1].height;
+        int resCount = Screen.resolutions.Length;
+        int resWidth = Screen.resolutions[resCount - 1].width;
+        int resHeight = Screen.resolutions[resCount - 1].height;
         winPosX = resWidth / 2 - winWidth / 2;
         winPosY = resHeight / 2 - winHeight / 2;
         IntPtr hwnd = FindWindow(null, "LanveviaLauncher");
@@ -336,25 +336,25 @@ public class MainView : MonoBehaviour
     {
         curFileSize = cur;
         totalFileSize = total;
-        string a = "<color=#C0FF35>" + Util.GetFileLengthTipString(cur) + "</color><color=#FFFFFF>/" + Util.GetFileLengthTipString(total) + "</color>";
+        string sizeText = "<color=#C0FF35>" + Util.GetFileLengthTipString(cur) + "</color><color=#FFFFFF>/" + Util.GetFileLengthTipString(total) + "</color>";
         speedAndLeftTimeText.text = speedAndTime;
         downloadSlider.value = sliderValue > lastPrecent ? sliderValue : lastPrecent;
         if (lastPrecent > 0)
         {
             if (sliderValue >= lastPrecent)
             {
-                curDownloadSizeRateText.text = a;
+                curDownloadSizeRateText.text = sizeText;
             }
         }
         else
         {
             if (curState == DownloadState.StartUpdater)
             {
-                curDownloadSizeRateText.text = "Lanvevia Version " + version + " Updating  " + a;
+                curDownloadSizeRateText.text = "Lanvevia Version " + version + " Updating  " + sizeText;
             }
             else
             {
-                curDownloadSizeRateText.text = a;
+                curDownloadSizeRateText.text = sizeText;
             }
         }
         // Counts consecutive ticks reporting speed 0. The 31st such tick pauses the download and
@@ -388,7 +388,7 @@ public class MainView : MonoBehaviour
         curState = s;
     }
 
-    #endregion\
+    #endregion
     #region 动效
 
     #region 进度条
