@@ -89,7 +89,7 @@ public static class Util
         using (MD5 md5 = MD5.Create())
         using (FileStream stream = File.OpenRead(path))
         {
-            return BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", string.Empty).ToLower();
+            return BitConverter.ToString(md5.ComputeHash(stream)).Replace("-", string.Empty);
         }
     }
 
